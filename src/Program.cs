@@ -1,0 +1,28 @@
+using Avalonia;
+using Avalonia.Controls;
+using System.IO.Compression;
+using System.Net.Http.Json;
+using System.Net.WebSockets;
+using System.Runtime.InteropServices;
+using RushedOverLauncher.UI;
+
+namespace RushedOverLauncher;
+
+internal static class Program
+{
+    [STAThread]
+    public static void Main(string[] args)
+    {
+        if (OperatingSystem.IsWindows()) NativeMethods.SetProcessDpiAwarenessContext(new IntPtr(-4));
+        BuildAvaloniaApp().StartWithClassicDesktopLifetime(args);
+    }
+
+    public static AppBuilder BuildAvaloniaApp() =>
+        AppBuilder.Configure<App>().UsePlatformDetect();
+
+    static class NativeMethods
+    {
+        [DllImport("user32.dll")]
+        internal static extern bool SetProcessDpiAwarenessContext(IntPtr dpiContext);
+    }
+}
