@@ -55,7 +55,7 @@ sealed class DownloadTelemetry
             ? Math.Clamp(progress.Percent, 0, 100)
             : 0;
 
-        if (progress.Stage != DownloadStage.Downloading)
+        if (progress.Stage != InstallStage.Downloading)
         {
             ClearMeasurements();
             return;

@@ -10,6 +10,7 @@ public sealed class LauncherRelease
     public string Version { get; set; } = "0";
     public PlatformBuild Windows { get; set; } = new();
     public PlatformBuild Linux { get; set; } = new();
+    [JsonIgnore] public PlatformBuild Current => OperatingSystem.IsWindows() ? Windows : Linux;
 }
 
 /// <summary>One platform archive plus the native launcher executable inside it.</summary>
@@ -19,6 +20,12 @@ public sealed class PlatformBuild
     public long Size { get; set; }
     public string Sha256 { get; set; } = "";
     public string Executable { get; set; } = "";
+
+    public bool Matches(string archivePath)
+    {
+        using var file = File.OpenRead(archivePath);
+        return file.Length == Size && Convert.ToHexString(SHA256.HashData(file)).Equals(Sha256, StringComparison.OrdinalIgnoreCase);
+    }
 }
 
 /// <summary>Login ticket with its state and expiry time.</summary>

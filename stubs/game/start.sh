@@ -1,0 +1,3 @@
+#!/bin/sh
+# Stand-in for the game build: appends the command line it was started with to launches.log beside itself.
+echo "$*" >> "$(dirname "$0")/launches.log"
