@@ -79,10 +79,9 @@ sealed class MainWindow : Window
     void SetTransfer(bool running)
     {
         bool pending = running || File.Exists(_installer.ArchivePath);
-        _download.Pause.IsVisible = _download.Cancel.IsVisible = _download.Progress.IsVisible = pending;
+        _download.Pause.IsVisible = _download.Cancel.IsVisible = _download.Progress.IsVisible = _download.Percent.IsVisible = _download.Transfer.IsVisible = pending;
         _download.Pause.Content = running ? "Пауза" : "Продолжить";
         _download.Primary.IsEnabled = _download.Manage.IsEnabled = !running;
-        if (!pending) _download.Percent.Text = _download.Transfer.Text = "";
     }
 
     async Task InstallAsync()

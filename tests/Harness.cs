@@ -32,7 +32,7 @@ static class Harness
 
     public static T Find<T>(this ILogical root) => root.GetLogicalDescendants().OfType<T>().First();
     public static IEnumerable<string?> Texts(this ILogical root) => root.GetLogicalDescendants().OfType<TextBlock>().Select(t => t.Text);
-    public static void Click(this Control control) => control.RaiseEvent(new RoutedEventArgs(control is MenuItem ? MenuItem.ClickEvent : Button.ClickEvent));
+    public static void Press(this Control control) => control.RaiseEvent(new RoutedEventArgs(control is MenuItem ? MenuItem.ClickEvent : Button.ClickEvent));
 
     public static async Task Until(Func<bool> done)
     {
