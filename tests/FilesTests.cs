@@ -16,14 +16,6 @@ public class FilesTests
         return download;
     }
 
-    static async Task<DownloadPanel> Installed()
-    {
-        var download = await Opened("Установить");
-        download.Primary.Press();
-        await Harness.Until(() => "Играть".Equals(download.Primary.Content));
-        return download;
-    }
-
     static async Task<byte[]> Served() => await new HttpClient().GetByteArrayAsync(Harness.Server.Value + "downloads/game.zip");
 
     [AvaloniaFact]
@@ -48,7 +40,7 @@ public class FilesTests
     [AvaloniaFact]
     public async Task Install_downloads_checks_extracts_and_records_the_version()
     {
-        var download = await Installed();
+        var download = await Harness.Installed(Harness.Open());
         Assert.True(File.Exists(Game("start.sh")));
         Assert.Equal("1.0.0", File.ReadAllText(Game(".version")));
         Assert.Equal("100%", download.Percent.Text);
@@ -95,7 +87,7 @@ public class FilesTests
     [AvaloniaFact]
     public async Task Check_files_restores_the_game_folder()
     {
-        var download = await Installed();
+        var download = await Harness.Installed(Harness.Open());
         File.Delete(Game("start.sh"));
         download.CheckFiles.Press();
         await Harness.Until(() => download.Primary.IsEnabled && File.Exists(Game("start.sh")));
@@ -112,7 +104,7 @@ public class FilesTests
     [AvaloniaFact]
     public async Task Uninstall_asks_first_and_removes_the_game_folder()
     {
-        var download = await Installed();
+        var download = await Harness.Installed(Harness.Open());
         download.Uninstall.Press();
         Assert.True(download.ConfirmDelete.IsEffectivelyVisible);
         download.KeepGame.Press();
