@@ -10,7 +10,7 @@ public sealed class LauncherRelease
     public string Version { get; set; } = "0";
     public PlatformBuild Windows { get; set; } = new();
     public PlatformBuild Linux { get; set; } = new();
-    [JsonIgnore] public PlatformBuild Current => OperatingSystem.IsWindows() ? Windows : Linux;
+    public PlatformBuild Current => OperatingSystem.IsWindows() ? Windows : Linux;
 }
 
 /// <summary>One platform archive plus the native launcher executable inside it.</summary>

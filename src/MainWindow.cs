@@ -90,21 +90,20 @@ sealed class MainWindow : Window
         using var transfer = _transfer = new CancellationTokenSource();
         _paused = false; _telemetry.Reset(); SetTransfer(true);
         _download.Details.Text = $"Версия {release.Version}";
+        string? details = null, failure = null;
         try
         {
             await _installer.InstallAsync(release.Current, release.Version, ShowProgress, transfer.Token);
-            _transfer = null; ShowRelease($"Установлена версия {release.Version}.");
+            details = $"Установлена версия {release.Version}.";
         }
         catch (OperationCanceledException) when (transfer.IsCancellationRequested)
         {
-            if (!_paused) File.Delete(_installer.ArchivePath);
-            _transfer = null; ShowRelease(_paused ? null : "Загрузка отменена.");
+            if (!_paused) { File.Delete(_installer.ArchivePath); details = "Загрузка отменена."; }
         }
-        catch (Exception e)
-        {
-            _transfer = null; ShowRelease(LauncherApi.Describe(e));
-            _download.Status.Text = "Установка не удалась";
-        }
+        catch (Exception e) { (details, failure) = (LauncherApi.Describe(e), "Установка не удалась"); }
+        _transfer = null;
+        ShowRelease(details);
+        if (failure is not null) _download.Status.Text = failure;
     }
 
     void ShowProgress(DownloadProgress progress)

@@ -35,6 +35,8 @@ public class FilesTests
         await Harness.Until(() => "Повторить".Equals(download.Primary.Content) && download.Primary.IsEnabled);
         Assert.Equal("Сервер обновлений недоступен", download.Status.Text);
         Assert.StartsWith("Сервер недоступен", download.Details.Text);
+        download.Primary.Press();
+        Assert.Equal("Проверка обновлений…", download.Status.Text);
     }
 
     [AvaloniaFact]
