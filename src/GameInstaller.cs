@@ -51,7 +51,10 @@ sealed class GameInstaller(HttpClient http)
             Uninstall();
             ZipFile.ExtractToDirectory(ArchivePath, GameFolder);
             if (!OperatingSystem.IsWindows())
-                File.SetUnixFileMode(Path.Combine(GameFolder, build.Executable), File.GetUnixFileMode(Path.Combine(GameFolder, build.Executable)) | UnixFileMode.UserExecute | UnixFileMode.GroupExecute | UnixFileMode.OtherExecute);
+            {
+                var executable = Path.Combine(GameFolder, build.Executable);
+                File.SetUnixFileMode(executable, File.GetUnixFileMode(executable) | UnixFileMode.UserExecute | UnixFileMode.GroupExecute | UnixFileMode.OtherExecute);
+            }
             File.WriteAllText(VersionPath, version);
         });
         File.Delete(ArchivePath);

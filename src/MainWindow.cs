@@ -20,6 +20,7 @@ sealed class MainWindow : Window
     StoredSession? _session;
     CancellationTokenSource? _transfer;
     bool _paused;
+    const string Refused = "Сессия недействительна. Войдите снова.";
     Func<Task> _primary;
 
     public MainWindow()
@@ -68,7 +69,6 @@ sealed class MainWindow : Window
         if (_release is null) return;
         var installed = _installer.InstalledVersion;
         _game.Version.Text = $"Версия {_release.Version}" + (installed is null || installed == _release.Version ? "" : $" · установлена {installed}");
-        _download.CheckFiles.IsEnabled = true;
         (_download.Status.Text, _download.Primary.Content, _primary) = File.Exists(_installer.ArchivePath) ? ("Загрузка на паузе", "Продолжить", InstallAsync)
             : installed is null ? ("Игра не установлена", "Установить", InstallAsync)
             : installed != _release.Version ? ("Доступно обновление", "Обновить", InstallAsync)
@@ -129,7 +129,7 @@ sealed class MainWindow : Window
             Process.Start(new ProcessStartInfo(executable) { WorkingDirectory = _installer.GameFolder, ArgumentList = { "--ticket", ticket.Ticket, "--state", ticket.State } })?.Dispose();
             _download.Status.Text = "Игра запущена";
         }
-        catch (Exception e) when (LauncherApi.IsRefused(e)) { SignOut("Сессия недействительна. Войдите снова."); }
+        catch (Exception e) when (LauncherApi.IsRefused(e)) { SignOut(Refused); }
         catch (Exception e) { _download.Details.Text = LauncherApi.Describe(e); }
         _download.Primary.IsEnabled = true;
     }
@@ -160,7 +160,7 @@ sealed class MainWindow : Window
         if (_session is null) return;
         _account.SetBusy(true);
         try { _account.ShowProfile(await _api.GetProfileAsync(_session)); }
-        catch (Exception e) when (LauncherApi.IsRefused(e)) { SignOut("Сессия недействительна. Войдите снова."); }
+        catch (Exception e) when (LauncherApi.IsRefused(e)) { SignOut(Refused); }
         catch (Exception e) { _account.Message.Text = _account.ProfileMessage.Text = LauncherApi.Describe(e) + " Сессия сохранена."; }
         _account.SetBusy(false);
     }
