@@ -45,6 +45,7 @@ sealed class GameInstaller(HttpClient http)
             File.Delete(ArchivePath);
             throw new InvalidDataException("Архив повреждён: размер или SHA-256 не совпадают. Ничего не установлено.");
         }
+        token.ThrowIfCancellationRequested();
         report(new("Распаковка…", 100, build.Size, build.Size, InstallStage.Extracting));
         await Task.Run(() =>
         {

@@ -96,7 +96,7 @@ sealed class MainWindow : Window
             await _installer.InstallAsync(release.Current, release.Version, ShowProgress, transfer.Token);
             details = $"Установлена версия {release.Version}.";
         }
-        catch (OperationCanceledException) when (transfer.IsCancellationRequested)
+        catch (Exception) when (transfer.IsCancellationRequested)
         {
             if (!_paused) { File.Delete(_installer.ArchivePath); details = "Загрузка отменена."; }
         }

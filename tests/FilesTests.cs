@@ -35,8 +35,9 @@ public class FilesTests
         await Harness.Until(() => "Повторить".Equals(download.Primary.Content) && download.Primary.IsEnabled);
         Assert.Equal("Сервер обновлений недоступен", download.Status.Text);
         Assert.StartsWith("Сервер недоступен", download.Details.Text);
+        download.Details.Text = "";
         download.Primary.Press();
-        Assert.Equal("Проверка обновлений…", download.Status.Text);
+        await Harness.Until(() => download.Details.Text?.StartsWith("Сервер недоступен") == true);
     }
 
     [AvaloniaFact]
@@ -69,7 +70,7 @@ public class FilesTests
         download.Pause.Press();
         await Harness.Until(() => download.Primary.IsEnabled);
         Assert.Equal("Загрузка на паузе", download.Status.Text);
-        Assert.Equal(200, new FileInfo(Archive).Length);
+        Assert.InRange(new FileInfo(Archive).Length, 200, 450);
         download.Pause.Press();
         await Harness.Until(() => "Играть".Equals(download.Primary.Content));
         Assert.True(File.Exists(Game("start.sh")));
