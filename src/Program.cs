@@ -1,10 +1,5 @@
 using Avalonia;
-using Avalonia.Controls;
-using System.IO.Compression;
-using System.Net.Http.Json;
-using System.Net.WebSockets;
 using System.Runtime.InteropServices;
-using RushedOverLauncher.UI;
 
 namespace RushedOverLauncher;
 

@@ -31,7 +31,7 @@ public class DownloadTelemetryTests
             _now = 0; telemetry.Update(At(0));
             _now = .5; telemetry.Update(At(500));
             _now = time; telemetry.Update(breaker);
-            Assert.Equal((0d, (TimeSpan?)null, breaker.Percent), (telemetry.BytesPerSecond, telemetry.RemainingTime, telemetry.Percent));
+            Assert.Equal((0d, null, breaker.Percent), (telemetry.BytesPerSecond, telemetry.RemainingTime, telemetry.Percent));
             telemetry.Reset();
             Assert.Equal(0, telemetry.Percent);
         }

@@ -47,7 +47,7 @@ sealed class AccountPanel : Border
         _auth.Children.Add(Submit); _auth.Children.Add(Message);
         Password.KeyDown += (_,e)=> { if (e.Key is Key.Enter && Submit.IsEnabled) { Submit.RaiseEvent(new Avalonia.Interactivity.RoutedEventArgs(Button.ClickEvent)); e.Handled = true; } };
         _profile.Children.Add(LauncherTheme.Label("ПРОФИЛЬ", 11, true));
-        _name.TextTrimming = Avalonia.Media.TextTrimming.CharacterEllipsis; _name.MaxLines = 2;
+        _name.TextTrimming = TextTrimming.CharacterEllipsis; _name.MaxLines = 2;
         _profile.Children.Add(new StackPanel { Spacing = 3, Children = { _name, _username } });
         var stat = new Grid { ColumnDefinitions = new("*,*"), RowDefinitions = new("Auto,Auto"), ColumnSpacing = 12, RowSpacing = 8 };
         var labels = new[] { "УБИЙСТВА", "ПОБЕДЫ", "МАТЧИ", "K/D" };
@@ -83,5 +83,5 @@ sealed class AccountPanel : Border
         Submit.Content = registration ? "Создать аккаунт" : "Войти";
         _passwordHint.IsVisible = registration; Message.Text = "";
     }
-    static TextBox Field(string placeholder) => new() { PlaceholderText = placeholder, MinHeight = 44, FontSize = 14, Padding = new Thickness(12,0), VerticalContentAlignment = Avalonia.Layout.VerticalAlignment.Center, Background = LauncherTheme.Inset, BorderBrush = LauncherTheme.Line, CornerRadius = new CornerRadius(4) };
+    static TextBox Field(string placeholder) => new() { PlaceholderText = placeholder, MinHeight = 44, FontSize = 14, Padding = new Thickness(12,0), VerticalContentAlignment = VerticalAlignment.Center, Background = LauncherTheme.Inset, BorderBrush = LauncherTheme.Line, CornerRadius = new CornerRadius(4) };
 }
